@@ -105,10 +105,11 @@ namespace Microsoft.JScript
         // The script text and local slots are not used: the function is the compiled static method.
         public static ScriptFunction JScriptFunctionDeclaration(RuntimeTypeHandle handle, string name, string methodName, string[] formalParameters, JSLocalField[] fields, bool mustSaveStackLocals, bool hasArgumentsObject, string text, object declaringObject, VsaEngine engine)
         {
-            MethodInfo method = Type.GetTypeFromHandle(handle).GetMethod(methodName);
+            Type type = Type.GetTypeFromHandle(handle);
+            MethodInfo method = type.GetMethod(methodName);
             if (method == null)
             {
-                throw new MissingMethodException(Type.GetTypeFromHandle(handle).FullName, methodName);
+                throw new MissingMethodException(type.FullName, methodName);
             }
             return new ScriptFunction(method);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Microsoft.JScript;
@@ -27,7 +28,8 @@ public class PcOnOffDateTests
         Assert.Equal(expected, PowerLogScope.GetNowTime(Scope, Scope.engine, new DateTime(2024, 3, 7, hour, minute, 0)));
     }
 
-    private static Process Start(string folder, string fsoRoot)
+    // Runs the built program and returns its exit code and standard error.
+    private static (int ExitCode, string Error) Start(string folder, string fsoRoot)
     {
         var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PcOnOffDate.exe") + "\"")
         {
@@ -36,9 +38,12 @@ public class PcOnOffDateTests
             RedirectStandardError = true
         };
         start.EnvironmentVariables["FSO_ROOT"] = fsoRoot;
-        Process process = Process.Start(start);
-        process.WaitForExit();
-        return process;
+        using (Process process = Process.Start(start))
+        {
+            string error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            return (process.ExitCode, error);
+        }
     }
 
     private static string NewFolder()
@@ -64,7 +69,7 @@ public class PcOnOffDateTests
         Assert.Equal(2, rows.Length);
         foreach (string row in rows)
         {
-            Assert.Matches("^" + DateTime.Now.ToString("yyyy/M/d") + @",\d+:(00|15|30|45),2024/3/7,11:00$", row);
+            Assert.Matches("^" + DateTime.Now.ToString("yyyy/M/d", CultureInfo.InvariantCulture) + @",\d+:(00|15|30|45),2024/3/7,11:00$", row);
         }
     }
 
@@ -74,9 +79,9 @@ public class PcOnOffDateTests
         string folder = NewFolder();
         Directory.CreateDirectory(Path.Combine(folder, "PcOnOffDate.csv"));
 
-        Process process = Start(folder, folder);
+        var run = Start(folder, folder);
 
-        Assert.Equal(1, process.ExitCode);
-        Assert.Contains("error : can't open PcOnOffDate.csv.", process.StandardError.ReadToEnd());
+        Assert.Equal(1, run.ExitCode);
+        Assert.Contains("error : can't open PcOnOffDate.csv.", run.Error);
     }
 }
