@@ -43,7 +43,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         // Registers GetShutdownDate, which reads the file's DateLastModified through the
         // Scripting.FileSystemObject COM object.
         ShutdownDateFunction = Microsoft.JScript.FunctionDeclaration.JScriptFunctionDeclaration(typeof(PowerLogScope).TypeHandle, "GetShutdownDate", "GetShutdownDate", new string[0], new Microsoft.JScript.JSLocalField[] {new Microsoft.JScript.JSLocalField("fso", typeof(object).TypeHandle, 0), new Microsoft.JScript.JSLocalField("f", typeof(object).TypeHandle, 1), new Microsoft.JScript.JSLocalField("s", typeof(object).TypeHandle, 2), new Microsoft.JScript.JSLocalField("return value", typeof(object).TypeHandle, 3)}, false, false, "function GetShutdownDate()\r\n{\r\n   var fso, f, s ;\r\n   fso = new ActiveXObject(\"Scripting.FileS" +
-                "ystemObject\");\r\n   f = fso.GetFile(\"C:\\\\WINNT\\\\system32\\\\config\\\\SysEvent.Evt\");\r\n " +
+                "ystemObject\");\r\n   f = fso.GetFile((Environment.GetEnvironmentVariable(\"SystemRoot\") || \"C:\\\\WINNT\") + \"\\\\system32\\\\config\\\\SysEvent.Evt\");\r\n " +
                 "  s = f.DateLastModified;\r\n   return(s);\r\n}", null, engine);
         // The output file is opened before any time is read. If it cannot be opened, the process
         // exits with code 1 and writes no row.
@@ -174,9 +174,10 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         // creating the object throws and Run has no handler for it.
         fileSystem = Microsoft.JScript.GlobalObject.ActiveXObject.CreateInstance(new object[] {"Scripting.FileSystemObject"});
         getFile.obj = Microsoft.JScript.Convert.ToObject(fileSystem, engine);
-        // A hard-coded absolute path. If the file does not exist, GetFile throws and no row is
-        // written, but the stream has already been opened.
-        file = getFile.Call(new object[] {"C:\\WINNT\\system32\\config\\SysEvent.Evt"}, false, false, engine);
+        // The log lies under the Windows folder that SystemRoot names (C:\WINNT when it is unset). If
+        // the file does not exist, GetFile throws and no row is written, but the stream has already
+        // been opened.
+        file = getFile.Call(new object[] {(Environment.GetEnvironmentVariable("SystemRoot") ?? "C:\\WINNT") + "\\system32\\config\\SysEvent.Evt"}, false, false, engine);
         dateLastModified.obj = Microsoft.JScript.Convert.ToObject(file, engine);
         lastModified = dateLastModified.GetNonMissingValue();
         result = lastModified;

@@ -29,7 +29,7 @@ public class PcOnOffDateTests
     }
 
     // Runs the built program and returns its exit code and standard error.
-    private static (int ExitCode, string Error) Start(string folder, string fsoRoot)
+    private static (int ExitCode, string Error) Start(string folder, string fsoRoot, string systemRoot = null)
     {
         var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PcOnOffDate.exe") + "\"")
         {
@@ -38,6 +38,10 @@ public class PcOnOffDateTests
             RedirectStandardError = true
         };
         start.EnvironmentVariables["FSO_ROOT"] = fsoRoot;
+        if (systemRoot != null)
+        {
+            start.EnvironmentVariables["SystemRoot"] = systemRoot;
+        }
         using (Process process = Process.Start(start))
         {
             string error = process.StandardError.ReadToEnd();
@@ -63,7 +67,9 @@ public class PcOnOffDateTests
         File.SetLastWriteTime(eventLog, new DateTime(2024, 3, 7, 10, 54, 0));
 
         Assert.Equal(0, Start(folder, Path.Combine(folder, "root")).ExitCode);
-        Assert.Equal(0, Start(folder, Path.Combine(folder, "root")).ExitCode);
+        // The second run is on a system whose Windows folder is C:\Windows.
+        Directory.Move(Path.Combine(folder, "root", "WINNT"), Path.Combine(folder, "root", "Windows"));
+        Assert.Equal(0, Start(folder, Path.Combine(folder, "root"), "C:\\Windows").ExitCode);
 
         string[] rows = File.ReadAllLines(Path.Combine(folder, "PcOnOffDate.csv"), Encoding.GetEncoding("shift-jis"));
         Assert.Equal(2, rows.Length);
