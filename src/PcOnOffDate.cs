@@ -82,7 +82,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
     {
         Microsoft.JScript.DateObject date;
         object text;
-        object empty, yearAndMonth, result;
+        object empty;
         Microsoft.JScript.LateBinding getYear = new Microsoft.JScript.LateBinding("getYear");
         Microsoft.JScript.LateBinding getMonth = new Microsoft.JScript.LateBinding("getMonth");
         Microsoft.JScript.Plus monthPlus = new Microsoft.JScript.Plus();
@@ -104,13 +104,10 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         getMonth.obj = date;
         // getMonth is zero-based, so 1 is added; January is written as 1.
         text = Microsoft.JScript.Plus.DoOp(Microsoft.JScript.Convert.ToString(text, true), Microsoft.JScript.Convert.ToString(monthPlus.EvaluatePlus(Microsoft.JScript.LateBinding.CallValue(date, getMonth.GetNonMissingValue(), new object[0], false, false, engine), 1), true) + "/");
-        yearAndMonth = text;
         getDate.obj = date;
         // The day is appended without padding, so the result looks like 2024/3/7 with no leading
         // zeros.
-        text = dayPlus.EvaluatePlus(yearAndMonth, Microsoft.JScript.LateBinding.CallValue(date, getDate.GetNonMissingValue(), new object[0], false, false, engine));
-        result = text;
-        return result;
+        return dayPlus.EvaluatePlus(text, Microsoft.JScript.LateBinding.CallValue(date, getDate.GetNonMissingValue(), new object[0], false, false, engine));
     }
     [Microsoft.JScript.JSFunctionAttribute(Microsoft.JScript.JSFunctionAttributeEnum.HasThisObject | Microsoft.JScript.JSFunctionAttributeEnum.HasEngine)]
     public static object GetNowTime(object @this, Microsoft.JScript.Vsa.VsaEngine engine, object dte)
@@ -119,7 +116,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         Microsoft.JScript.DateObject date;
         object text;
         double unit;
-        object hours, minutes, result;
+        object hours, minutes;
         Microsoft.JScript.LateBinding getHours = new Microsoft.JScript.LateBinding("getHours");
         Microsoft.JScript.LateBinding getMinutes = new Microsoft.JScript.LateBinding("getMinutes");
         Microsoft.JScript.NumericBinary remainder = new Microsoft.JScript.NumericBinary(66);
@@ -161,13 +158,12 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         text = Microsoft.JScript.Plus.DoOp(Microsoft.JScript.Convert.ToString(text, true), Microsoft.JScript.Convert.ToString(hours, true) + separator);
         // Pads single-digit minutes so times read 9:05 rather than 9:5. After rounding, minutes
         // can only be 0, 15, 30 or 45, so only 0 gets padded.
-        result = minutesPlus.EvaluatePlus(text, lessThan.EvaluateRelational(minutes, 10) < 0 ? (object)("0" + Microsoft.JScript.Convert.ToString(minutes, true)) : minutes);
-        return result;
+        return minutesPlus.EvaluatePlus(text, lessThan.EvaluateRelational(minutes, 10) < 0 ? (object)("0" + Microsoft.JScript.Convert.ToString(minutes, true)) : minutes);
     }
     [Microsoft.JScript.JSFunctionAttribute(Microsoft.JScript.JSFunctionAttributeEnum.HasThisObject | Microsoft.JScript.JSFunctionAttributeEnum.HasEngine)]
     public static object GetShutdownDate(object @this, Microsoft.JScript.Vsa.VsaEngine engine)
     {
-        object fileSystem, file, lastModified, result;
+        object fileSystem, file;
         Microsoft.JScript.LateBinding getFile = new Microsoft.JScript.LateBinding("GetFile");
         Microsoft.JScript.LateBinding dateLastModified = new Microsoft.JScript.LateBinding("DateLastModified");
         // Needs the Scripting.FileSystemObject COM class to be registered. If it is missing,
@@ -179,9 +175,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         // been opened.
         file = getFile.Call(new object[] {(Environment.GetEnvironmentVariable("SystemRoot") ?? "C:\\WINNT") + "\\system32\\config\\SysEvent.Evt"}, false, false, engine);
         dateLastModified.obj = Microsoft.JScript.Convert.ToObject(file, engine);
-        lastModified = dateLastModified.GetNonMissingValue();
-        result = lastModified;
-        return result;
+        return dateLastModified.GetNonMissingValue();
     }
 }
 
