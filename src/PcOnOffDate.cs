@@ -146,7 +146,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         minutes = Microsoft.JScript.LateBinding.CallValue(date, getMinutes.GetNonMissingValue(), new object[0], false, false, engine);
         // Rounds minutes to the nearest quarter hour. A remainder above Math.round(7.5) = 8 rounds
         // up and 0 to 8 rounds down, so 52 gives 45 and 54 gives 60.
-        minutes = roundPlus.EvaluatePlus(subtract.EvaluateNumericBinary(minutes, remainder.EvaluateNumericBinary(minutes, unit)), greaterThan.EvaluateRelational(roundingRemainder.EvaluateNumericBinary(minutes, unit), Microsoft.JScript.MathObject.round(unit / 2)) > 0 ? (object)unit : (object)0);
+        minutes = roundPlus.EvaluatePlus(subtract.EvaluateNumericBinary(minutes, remainder.EvaluateNumericBinary(minutes, unit)), greaterThan.EvaluateRelational(roundingRemainder.EvaluateNumericBinary(minutes, unit), Microsoft.JScript.MathObject.round(unit / 2)) > 0 ? (object)unit : 0);
         // A round-up can reach 60, so this carries into the hour: 10:54 becomes 11:00, not 10:60.
         if (equals.EvaluateEquality(minutes, 60))
         {
@@ -158,7 +158,7 @@ public class PowerLogScope : Microsoft.JScript.GlobalScope
         text = Microsoft.JScript.Plus.DoOp(Microsoft.JScript.Convert.ToString(text, true), Microsoft.JScript.Convert.ToString(hours, true) + separator);
         // Pads single-digit minutes so times read 9:05 rather than 9:5. After rounding, minutes
         // can only be 0, 15, 30 or 45, so only 0 gets padded.
-        return minutesPlus.EvaluatePlus(text, lessThan.EvaluateRelational(minutes, 10) < 0 ? (object)("0" + Microsoft.JScript.Convert.ToString(minutes, true)) : minutes);
+        return minutesPlus.EvaluatePlus(text, lessThan.EvaluateRelational(minutes, 10) < 0 ? "0" + Microsoft.JScript.Convert.ToString(minutes, true) : minutes);
     }
     [Microsoft.JScript.JSFunctionAttribute(Microsoft.JScript.JSFunctionAttributeEnum.HasThisObject | Microsoft.JScript.JSFunctionAttributeEnum.HasEngine)]
     public static object GetShutdownDate(object @this, Microsoft.JScript.Vsa.VsaEngine engine)
